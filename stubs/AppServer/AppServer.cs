@@ -63,7 +63,7 @@ namespace AppServer
 
         public int ProgramLogin(object[] pDataIN, out object[] pDataOUT, out string pStError)
         {
-            Log("ProgramLogin", pDataIN);
+            Log("ProgramLogin", (object)pDataIN);
             pDataOUT = new object[0];
             if (Empty(pDataIN))
             {
@@ -78,13 +78,13 @@ namespace AppServer
 
         public void AsignaEmpresa(object[] pDataIN)
         {
-            Log("AsignaEmpresa", pDataIN);
+            Log("AsignaEmpresa", (object)pDataIN);
             company = pDataIN[0];
         }
 
         public int Generic(object[] pDataIN, out object[] pDataOUT)
         {
-            Log("Generic", pDataIN);
+            Log("Generic", (object)pDataIN);
             pDataOUT = pDataIN;
             return pDataIN.Length;
         }
@@ -108,13 +108,13 @@ namespace AppServer
 
         public int GenerarRMT(object[] pDataIN)
         {
-            Log("GenerarRMT", pDataIN);
+            Log("GenerarRMT", (object)pDataIN);
             return pDataIN.Length;
         }
 
         public int EjecutarSQL(object[] pDataIN, out object[] pDataOUT, out string pStError)
         {
-            Log("EjecutarSQL", pDataIN);
+            Log("EjecutarSQL", (object)pDataIN);
             pDataOUT = new object[0];
             if (Empty(pDataIN))
             {
@@ -140,7 +140,7 @@ namespace AppServer
 
         public int EnviarCorreo(object[] pDataIn, out object[] pDataOut, out string pstError)
         {
-            Log("EnviarCorreo", pDataIn);
+            Log("EnviarCorreo", (object)pDataIn);
             pDataOut = new object[0];
             if (Empty(pDataIn))
             {
