@@ -64,14 +64,18 @@ namespace KSoMasimBD
         {
             g_valueA = valueA;
             g_valueB = valueB;
-            // Replaces the channel reference without closing the previous one.
+            // The channel it replaces is aborted, as it may be faulted.
+            IKSoMasimWCF previous = com;
             com = new ServiceWrapper<IKSoMasimWCF>(valueA, valueB).Channel;
+            if (previous != null)
+                ((IClientChannel)previous).Abort();
         }
 
         /// <summary>
-        /// On a communication error or timeout this method reconnects and retries once. A failure
-        /// in the retry leaves the catch block unwrapped, so it reaches COM as the raw WCF
-        /// exception.
+        /// On a communication error this method reconnects and retries once. A failure in the retry
+        /// leaves the catch block unwrapped, so it reaches COM as the raw WCF exception. On a
+        /// timeout it reconnects and throws without sending the delta again, as the server may
+        /// already have applied it.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -98,13 +102,10 @@ namespace KSoMasimBD
                     return System.DBNull.Value;
                 return results;
             }
-            catch (TimeoutException)
+            catch (TimeoutException e)
             {
                 InicializaServer();
-                results = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (results == null)
-                    return System.DBNull.Value;
-                return results;
+                throw new COMException(e.GetType().FullName + this.Message);
             }
             catch (Exception e)
             {
@@ -506,8 +507,9 @@ namespace KSoMasimBD
         }
 
         /// <summary>
-        /// Retries once after reconnecting, so the SQL may be sent to the server twice if the first
-        /// call reached it before the failure.
+        /// Retries once after reconnecting on a communication error, so the SQL may be sent to the
+        /// server twice if the first call reached it before the failure. On a timeout it reconnects
+        /// and throws without sending the SQL again.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
@@ -534,14 +536,10 @@ namespace KSoMasimBD
                 pDataOUT = pDataOUT1;
                 return iRetorno;
             }
-            catch (TimeoutException)
+            catch (TimeoutException e)
             {
                 InicializaServer();
-                object[] pDataIN1 = (object[])pDataIN;
-                object[] pDataOUT1;
-                int iRetorno = this.com.EjecutarSQL(pDataIN1, out pDataOUT1, out pStError);
-                pDataOUT = pDataOUT1;
-                return iRetorno;
+                throw new COMException(e.GetType().FullName + "  " + Message);
             }
             catch (Exception e)
             {
@@ -621,7 +619,21 @@ namespace KSoMasimBD
                 if (channel.State == CommunicationState.Faulted)
                     channel.Abort();
                 else
-                    channel.Close();
+                {
+                    // Close fails if the server has been lost meanwhile; the channel is then aborted.
+                    try
+                    {
+                        channel.Close();
+                    }
+                    catch (CommunicationException)
+                    {
+                        channel.Abort();
+                    }
+                    catch (TimeoutException)
+                    {
+                        channel.Abort();
+                    }
+                }
             }
         }   
     }

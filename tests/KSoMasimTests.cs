@@ -2,9 +2,12 @@ using System;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
+using System.Threading;
 using KSoMasimBD;
+using KSoMasimBD.ServiceReference;
 using Xunit;
 
 namespace KSoMasimBD.Tests
@@ -169,6 +172,50 @@ namespace KSoMasimBD.Tests
             int recsOut;
             Assert.Equal(new byte[] { 9 }, client.AS_GetRecords("reconexion", -1, out recsOut, 0, "", ref parameters, ref ownerData));
             Assert.Equal(2, Calls("ProgramLogin({reconecta, clave})"));
+        }
+
+        /// <summary>
+        /// The stand-in, answering AS_ApplyUpdates and EjecutarSQL after the work is done and a
+        /// caller with a one-second timeout has given up.
+        /// </summary>
+        public class LateAppServer : AppServer.AppServer, IKSoMasimWCF
+        {
+            public new object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
+            {
+                object result = base.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                Thread.Sleep(2000);
+                return result;
+            }
+
+            public new int EjecutarSQL(object[] pDataIN, out object[] pDataOUT, out string pStError)
+            {
+                int result = base.EjecutarSQL(pDataIN, out pDataOUT, out pStError);
+                Thread.Sleep(2000);
+                return result;
+            }
+        }
+
+        void ShortenTimeout()
+        {
+            object channel = typeof(KSoMasim).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(client);
+            ((IContextChannel)channel).OperationTimeout = TimeSpan.FromSeconds(1);
+        }
+
+        [Fact]
+        public void Timeout_AfterServerDidTheWork_IsNotSentAgain()
+        {
+            host.Abort();
+            host = AppServer.AppServer.Start(port, typeof(LateAppServer));
+            client.Set_Appserver("127.0.0.1", port.ToString());
+            Login();
+            int errorCount;
+            ShortenTimeout();
+            Assert.Throws<COMException>(() => client.AS_ApplyUpdates("lento", new byte[] { 5 }, 0, out errorCount, ref ownerData));
+            Assert.Equal(1, Calls("AS_ApplyUpdates(lento, byte[1], 0, )"));
+
+            ShortenTimeout();
+            Assert.Throws<COMException>(() => client.EjecutarSQL(new object[] { "update lento" }, out dataOut, out error));
+            Assert.Equal(1, Calls("EjecutarSQL({update lento})"));
         }
 
         [Fact]

@@ -23,9 +23,9 @@ namespace AppServer
         string user;
         object company;
 
-        public static ServiceHost Start(int port)
+        public static ServiceHost Start(int port, Type service = null)
         {
-            ServiceHost host = new ServiceHost(typeof(AppServer));
+            ServiceHost host = new ServiceHost(service ?? typeof(AppServer));
             host.AddServiceEndpoint(typeof(IKSoMasimWCF), new NetTcpBinding(SecurityMode.None),
                 "net.tcp://127.0.0.1:" + port + "/IKSoMasimWCF");
             host.Open();
