@@ -432,9 +432,8 @@ namespace KSoMasimBD
         {
             try
             {
-                object[] pArrPrograma1 = (object[])pArrPrograma;
                 object[] arrOut;
-                this.com.BuscarPathProgramaArreglo(pArrPrograma1, pStParams, pStTipUsua, pStCodUsua, out arrOut);
+                this.com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out arrOut);
                 pDataOUT = arrOut;
             }
             catch (FaultException e)
@@ -459,9 +458,7 @@ namespace KSoMasimBD
         {
             try
             {
-                object[] pDataIN1 = (object[])pDataIN;
-                Int32 iRet = this.com.GenerarRMT(pDataIN1);
-                return iRet;
+                return this.com.GenerarRMT((object[])pDataIN);
             }
             catch (FaultException e)
             {
@@ -485,8 +482,7 @@ namespace KSoMasimBD
         {
             try
             {
-                object[] pDataIN1 = (object[])pDataIN;
-                this.com.AsignaEmpresa(pDataIN1);
+                this.com.AsignaEmpresa((object[])pDataIN);
             }
             catch (FaultException e)
             {
@@ -515,9 +511,8 @@ namespace KSoMasimBD
         {
             try
             {
-                object[] pDataIN1 = (object[])pDataIN;
                 object[] pDataOUT1;
-                int iRetorno = this.com.EjecutarSQL(pDataIN1, out pDataOUT1, out pStError);
+                int iRetorno = this.com.EjecutarSQL((object[])pDataIN, out pDataOUT1, out pStError);
                 pDataOUT = pDataOUT1;
                 return iRetorno;
             }
@@ -528,11 +523,8 @@ namespace KSoMasimBD
             catch (CommunicationException)//Si no puedes acceder al servidor llama el inicio de nuevo
             {
                 InicializaServer();
-                // The cast is repeated because the variable from the try block is not in scope
-                // inside the catch.
-                object[] pDataIN1 = (object[])pDataIN;
                 object[] pDataOUT1;
-                int iRetorno = this.com.EjecutarSQL(pDataIN1, out pDataOUT1, out pStError);
+                int iRetorno = this.com.EjecutarSQL((object[])pDataIN, out pDataOUT1, out pStError);
                 pDataOUT = pDataOUT1;
                 return iRetorno;
             }
@@ -551,9 +543,7 @@ namespace KSoMasimBD
         {
             try
             {
-                object[] pDataIN1 = (object[])pDataIn;
-                int regValor = this.com.EjecutarConsulta(pStSql, pDataIN1, pI, out pstError);
-                return regValor;
+                return this.com.EjecutarConsulta(pStSql, (object[])pDataIn, pI, out pstError);
             }
             catch (FaultException e)
             {
@@ -577,9 +567,8 @@ namespace KSoMasimBD
         {
             try
             {
-                object[] pDataIN1 = (object[])pDataIn;
                 object[] pDataOUT1;
-                int regValor = this.com.EnviarCorreo(pDataIN1, out pDataOUT1, out pstError);
+                int regValor = this.com.EnviarCorreo((object[])pDataIn, out pDataOUT1, out pstError);
                 pDataOut = pDataOUT1;
                 return regValor;
             }
