@@ -511,9 +511,9 @@ namespace KSoMasimBD
         {
             try
             {
-                object[] pDataOUT1;
-                int iRetorno = this.com.EjecutarSQL((object[])pDataIN, out pDataOUT1, out pStError);
-                pDataOUT = pDataOUT1;
+                object[] arrOut;
+                int iRetorno = this.com.EjecutarSQL((object[])pDataIN, out arrOut, out pStError);
+                pDataOUT = arrOut;
                 return iRetorno;
             }
             catch (FaultException e)
@@ -523,9 +523,9 @@ namespace KSoMasimBD
             catch (CommunicationException)//Si no puedes acceder al servidor llama el inicio de nuevo
             {
                 InicializaServer();
-                object[] pDataOUT1;
-                int iRetorno = this.com.EjecutarSQL((object[])pDataIN, out pDataOUT1, out pStError);
-                pDataOUT = pDataOUT1;
+                object[] arrOut;
+                int iRetorno = this.com.EjecutarSQL((object[])pDataIN, out arrOut, out pStError);
+                pDataOUT = arrOut;
                 return iRetorno;
             }
             catch (TimeoutException e)
@@ -567,9 +567,9 @@ namespace KSoMasimBD
         {
             try
             {
-                object[] pDataOUT1;
-                int regValor = this.com.EnviarCorreo((object[])pDataIn, out pDataOUT1, out pstError);
-                pDataOut = pDataOUT1;
+                object[] arrOut;
+                int regValor = this.com.EnviarCorreo((object[])pDataIn, out arrOut, out pstError);
+                pDataOut = arrOut;
                 return regValor;
             }
             catch (FaultException e)
