@@ -124,7 +124,7 @@ namespace KSoMasimBD
             if (Params is System.DBNull)
                 Params = "";
             object[] vParams;
-            if (Params is object[] && !(Params is System.DBNull))//Si los params vienen en un arreglo no realiza la conversión
+            if (Params is object[])//Si los params vienen en un arreglo no realiza la conversión
                 vParams = (object[])Params;
             else
             {    //Si provienen de visual explorer (Papel Pobre) hay que convertirlos a arreglo de objetos
